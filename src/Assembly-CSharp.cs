@@ -726,3 +726,27 @@ public class PlayPauseButtonScript : MonoBehaviour {
     }
   }
 }
+
+public class TimeBarKnobScript : MonoBehaviour {
+  private NoteLaneContainerScript noteLaneContainerScript;
+  void Start () {
+    this.noteLaneContainerScript = FindObjectOfType<NoteLaneContainerScript>();
+  }
+
+  /// <summary>
+  /// The knob is a child of the time bar, whose local x runs from 0 at its left end to 1 at its
+  /// right end; a ratio past either end keeps the knob on the bar.
+  /// </summary>
+  public void SetPosition (float ratio) {
+    Vector3 before = this.gameObject.transform.localPosition;
+    this.gameObject.transform.localPosition = new Vector3(
+      Math.Max(0f, Math.Min(1f, ratio)), before.y, before.z);
+  }
+
+  void OnMouseDrag () {
+    Transform bar = this.gameObject.transform.parent;
+    Vector3 pointer = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+    SetPosition((pointer.x - bar.position.x) / bar.lossyScale.x);
+    this.noteLaneContainerScript.ScrollToRatio(this.gameObject.transform.localPosition.x);
+  }
+}
