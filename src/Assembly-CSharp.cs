@@ -233,13 +233,13 @@ public class KeyInputScript : MonoBehaviour {
   }
 
   private bool isInput (Key key) {
-    // Q and W are the scratch keys in KEY_MAP; they are always read from the joystick axis,
-    // whatever input type is selected.
-    if (key == Key.Q || key == Key.W) {
-      return isInputScratch(key);
-    }
-    else if (inputTypeScript.inputType == InputTypeScript.InputType.KEYBOARD) {
+    // In Keyboard mode every lane is read from the keyboard; otherwise Q and W, the scratch keys in
+    // KEY_MAP, are read from the joystick axis.
+    if (inputTypeScript.inputType == InputTypeScript.InputType.KEYBOARD) {
       return isInputKeyboard(key);
+    }
+    else if (key == Key.Q || key == Key.W) {
+      return isInputScratch(key);
     }
     return isInputJoyButton(key);
   }
@@ -538,9 +538,9 @@ public class NoteLaneContainerScript : MonoBehaviour {
 
   private void ScrollToTime (float end) {
     float redrawPadding = 0.5f;
-    // The window start is the time that is one screen height earlier, viewportTop / highSpeed
-    // seconds before end.
-    float start = end - (viewportTop / highSpeed);
+    // The window start is the time that is one screen height earlier, (viewportTop + viewportBottom)
+    // / highSpeed seconds before end.
+    float start = end - ((viewportTop + viewportBottom) / highSpeed);
     // Scrolling past the pause moment clamps end to pauseSeconds and shifts start back by the same
     // overshoot.
     if (end > pauseSeconds) {
@@ -694,7 +694,7 @@ public class NoteScript : MonoBehaviour {
     Vector3 onScreenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, noteTop + outside);
 
     GameObject tooltip = this.configScript.GetTooltip();
-    tooltip.SetActive(false);
+    tooltip.SetActive(true);
     tooltip.transform.position = onScreenPos;
   }
 
