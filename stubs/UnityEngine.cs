@@ -373,11 +373,7 @@ namespace UnityEngine.SceneManagement {
     internal static void Call(MonoBehaviour behaviour, string methodName) {
       MethodInfo method = behaviour.GetType().GetMethod(
         methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes);
-      try {
-        method?.Invoke(behaviour, null);
-      } catch (TargetInvocationException e) {
-        System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-      }
+      method?.Invoke(behaviour, null);
     }
   }
 }
