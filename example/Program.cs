@@ -34,6 +34,8 @@ public class Viewer {
     UnityRawInput.RawKeyInput.Start();
 
     this.camera = new GameObject("Main Camera").AddComponent<Camera>();
+    this.camera.pixelWidth = 800;
+    this.camera.pixelHeight = 600;
     new GameObject("LastTimeText").AddComponent<Text>();
     new GameObject("CurrentTimeText").AddComponent<Text>();
     this.tooltip = new GameObject("Tooltip");

@@ -251,8 +251,8 @@ namespace UnityEngine {
   // window, its pixels counted from the bottom left.
   public class Camera : Component {
     public float orthographicSize = 5f;
-    public int pixelWidth = 800;
-    public int pixelHeight = 600;
+    public int pixelWidth;
+    public int pixelHeight;
 
     public static Camera main { get { return FindObjectOfType<Camera>(); } }
 
