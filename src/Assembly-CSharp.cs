@@ -162,8 +162,8 @@ public class KeyInputScript : MonoBehaviour {
     keyboard.Acquire();
     keyboard.Poll();
 
-    _joy.Acquire();
-    _joy.Poll();
+    _joy?.Acquire();
+    _joy?.Poll();
 
     secondsFromStart += Time.deltaTime;
 
@@ -234,9 +234,12 @@ public class KeyInputScript : MonoBehaviour {
 
   private bool isInput (Key key) {
     // In Keyboard mode every lane is read from the keyboard; otherwise Q and W, the scratch keys in
-    // KEY_MAP, are read from the joystick axis.
+    // KEY_MAP, are read from the joystick axis, and with no gamepad or joystick no lane is input.
     if (inputTypeScript.inputType == InputTypeScript.InputType.KEYBOARD) {
       return isInputKeyboard(key);
+    }
+    else if (_joy == null) {
+      return false;
     }
     else if (key == Key.Q || key == Key.W) {
       return isInputScratch(key);

@@ -196,5 +196,14 @@ public class JobTests : SceneTest {
     Assert.True(UnityRawInput.RawKeyInput.IsRunning);
     this.viewer.Quit();
     Assert.False(UnityRawInput.RawKeyInput.IsRunning);
+
+    // With nothing plugged in, the controller lanes stay off and the keyboard still drives them.
+    Viewer bare = new Viewer();
+    Devices.plugged.Clear();
+    bare.Run("E");
+    Assert.Empty(LitLanes());
+    bare.Run("keyboard");
+    bare.Run("E");
+    Assert.Equal(new[] { "KEY1" }, LitLanes());
   }
 }
