@@ -84,7 +84,7 @@ public class KeyInputScript : MonoBehaviour {
   private NoteLaneContainerScript noteLaneContainerScript;
   private InputTypeScript inputTypeScript;
 
-  private Dictionary<float, List<string>> inputHisotry = new Dictionary<float, List<string>>();
+  private Dictionary<float, List<string>> inputHistory = new Dictionary<float, List<string>>();
   private Dictionary<String, int> inputCounts = new Dictionary<string, int>();
   private Dictionary<String, InputtingNoteInfo> inputtingNotes = new Dictionary<string, InputtingNoteInfo>();
 
@@ -139,17 +139,17 @@ public class KeyInputScript : MonoBehaviour {
       // Enumerate axes
       foreach (DeviceObjectInstance deviceObject in _joy.GetObjects())
       {
-        DeviceObjectTypeFlags v = deviceObject.ObjectId.Flags;
-        if (v == DeviceObjectTypeFlags.Axis
-            || v == DeviceObjectTypeFlags.AbsoluteAxis
-            || v == DeviceObjectTypeFlags.RelativeAxis)
+        DeviceObjectTypeFlags flags = deviceObject.ObjectId.Flags;
+        if (flags == DeviceObjectTypeFlags.Axis
+            || flags == DeviceObjectTypeFlags.AbsoluteAxis
+            || flags == DeviceObjectTypeFlags.RelativeAxis)
         {
-          ObjectProperties op = _joy.GetObjectPropertiesById(deviceObject.ObjectId);
-          if (op != null) {
+          ObjectProperties properties = _joy.GetObjectPropertiesById(deviceObject.ObjectId);
+          if (properties != null) {
             try {
               // Every axis is given the same symmetric range so scratch wrap detection can compare
               // against STICK_RANGE.
-              op.Range = new InputRange(-STICK_RANGE, STICK_RANGE);
+              properties.Range = new InputRange(-STICK_RANGE, STICK_RANGE);
             } catch (Exception e) {
             }
           }
@@ -195,7 +195,7 @@ public class KeyInputScript : MonoBehaviour {
 
     // History is keyed by accumulated seconds; Dictionary.Add throws if two frames ever produce
     // the same total, for example with a zero deltaTime.
-    inputHisotry.Add(secondsFromStart, inputKeys);
+    inputHistory.Add(secondsFromStart, inputKeys);
     DrawInputs(secondsFromStart, inputKeys);
   }
 
@@ -205,7 +205,7 @@ public class KeyInputScript : MonoBehaviour {
     noteLaneContainerScript.RemoveAllNotes();
     inputtingNotes.Clear();
 
-    inputHisotry
+    inputHistory
       .Where(kv => (kv.Key >= start && kv.Key <= end))
       .ToList()
       .ForEach(kv => DrawInputs(kv.Key, kv.Value));
@@ -522,9 +522,9 @@ public class NoteLaneContainerScript : MonoBehaviour {
     TimeSpan timeSpan = TimeSpan.FromSeconds(secondsFromStart);
     lastTimeText.text = timeSpan.ToString(this.TIME_FORMAT);
 
-    Text currentTextTest = GameObject.Find("CurrentTimeText").GetComponent<Text>();
+    Text currentTimeText = GameObject.Find("CurrentTimeText").GetComponent<Text>();
     timeSpan = TimeSpan.FromSeconds(0);
-    currentTextTest.text = timeSpan.ToString(this.TIME_FORMAT);
+    currentTimeText.text = timeSpan.ToString(this.TIME_FORMAT);
 
     float seconds = secondsFromStart * highSpeed;
     Vector3 before = this.gameObject.transform.localPosition;
