@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// One test for each job of JOBS.md. A frame is 1/32 s.
+// One test for each thing the viewer does. A frame is 1/32 s.
 public class JobTests : SceneTest {
   [Fact]
   public void KeyboardKeysLightCountAndDrawNotes() {
