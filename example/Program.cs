@@ -198,19 +198,19 @@ public class Viewer {
     foreach (string laneName in NoteLaneContainerScript.PLAYSIDE_KEYS[this.container.playSide]) {
       GameObject bar = GameObject.Find(laneName);
       IEnumerable<string> notes = this.NotesOf(laneName).Where(n => n.name.Contains("Charge"))
-        .Select(n => F(n.localPosition.y / this.container.highSpeed) + ":" + F(n.localScale.y));
+        .Select(n => Format(n.localPosition.y / this.container.highSpeed) + ":" + Format(n.localScale.y));
       parts.Add(laneName + (bar.GetComponent<Image>().color.a > 0.5f ? " lit " : " off ")
         + bar.GetComponentInChildren<Text>().text + " " + string.Join(" ", notes));
     }
     Vector3 tip = this.tooltip.transform.position;
     parts.Add("config " + this.config.configPanel.alpha + " buttons " + this.config.buttonsPanel.alpha
-      + " " + this.inputType.inputType + " knob " + F(this.knob.transform.localPosition.x)
-      + " tooltip " + (this.tooltip.activeSelf ? F(tip.x) + "," + F(tip.y) : "off")
+      + " " + this.inputType.inputType + " knob " + Format(this.knob.transform.localPosition.x)
+      + " tooltip " + (this.tooltip.activeSelf ? Format(tip.x) + "," + Format(tip.y) : "off")
       + " pad " + this.gamepad.xRange.Minimum + ".." + this.gamepad.xRange.Maximum);
     return string.Join(" | ", parts);
   }
 
-  private static string F(float value) {
+  private static string Format(float value) {
     return value.ToString("0.00", CultureInfo.InvariantCulture);
   }
 
